@@ -64,7 +64,7 @@ namespace libEmal.Ast
         readonly Value value;
 
         public Literal(Evaluator context, int line, Value value)
-            : base(context, line, value is TextValue ? "\"" + value + "\"" : value.ToString())
+            : base(context, line, value is TextValue ? "\"" + value.ToString().Replace("\n", "\\n") + "\"" : value.ToString())
         {
             this.value = value;
         }
