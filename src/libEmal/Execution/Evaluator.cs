@@ -60,8 +60,7 @@ namespace libEmal.Execution
 
         public static Value ReadField(Value target, string name)
         {
-            Event emalEvent = EventOf(target);
-            object value = emalEvent.GetType().GetField(name)?.GetValue(emalEvent);
+            object value = typeof(Event).GetField(name)?.GetValue(EventOf(target));
             if (value == null)
                 throw new ExecutionProblem(Severity.Fatal, Error.UndefinedVariable, name);
             if (value is bool)
@@ -73,12 +72,11 @@ namespace libEmal.Execution
 
         public static void WriteField(Value target, string name, Value value)
         {
-            Event emalEvent = EventOf(target);
-            var field = emalEvent.GetType().GetField(name);
+            var field = typeof(Event).GetField(name);
             if (field == null)
                 throw new ExecutionProblem(Severity.Fatal, Error.UndefinedVariable, name);
             Type type = field.FieldType;
-            field.SetValue(emalEvent, type == typeof(bool) ? value.AsBool()
+            field.SetValue(EventOf(target), type == typeof(bool) ? value.AsBool()
                 : type == typeof(char) ? value.ToString()[0]
                 : Convert.ChangeType(value.AsLong(), type, Value.NumberFormat));
         }
