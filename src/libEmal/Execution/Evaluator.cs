@@ -46,7 +46,7 @@ namespace libEmal.Execution
         {
             BaseKlass klass = value is ReferenceValue ? stack.registry.Fetch(value.typeId).Klass : null;
             if (klass == null)
-                throw new ExecutionProblem(Severity.Fatal, Error.InvalidOperation, "no members on " + value.ExplicitConvert(Registry.textType));
+                throw new ExecutionProblem(Severity.Fatal, Error.InvalidOperation, "no members on " + value);
             return klass;
         }
 
