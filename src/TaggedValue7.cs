@@ -85,8 +85,13 @@ namespace Emal
 
 		public TaggedValue7 Increment ()
 		{
-			// Does not check the tag, so a logical value is treated as the integer 0 plus 1.
-			return new TaggedValue7(3, checked(this.LongContent + 1));
+			switch (this.TypeId){
+				// Integer
+				case 3:
+					return new TaggedValue7(3, checked(this.LongContent + 1));
+				default:
+					throw new Exception ("error");
+			}
 		}
 	}
 }

@@ -106,7 +106,12 @@ namespace Emal.Ports {
       else {
         // The lambda reads the voice field when the thread runs, not when Speak is called, so a
         // SelectVoice issued during the 100 ms pause can change the voice used.
-        exec = new Thread(() => BackgroundSpeaker(voice, value, speechId));
+        // A voice program that is missing or fails to start is reported here, as this thread has
+        // no caller to throw to.
+        exec = new Thread(() => {
+          try { BackgroundSpeaker(voice, value, speechId); }
+          catch (Exception e) { Console.Error.WriteLine("error: " + e.Message); }
+        });
         exec.Start();
         // Gives the new thread time to become alive, so a Read right after an async Speak reports
         // playing instead of 0.
@@ -549,10 +554,10 @@ namespace Emal.Ports {
         // rather than queued.
         if (workerStopper.WaitOne(0)) continue;
 
-        FillEvent(emalEvent, keyInfo);
-        // The same Event object is refilled and queued for every key, so a consumer that reads it
-        // late sees the latest key.
-        IoQueue.Add(emalEvent);
+        // Each key is queued in an Event of its own, with the id that Start returned.
+        Event keyEvent = new Event(emalEvent.Id);
+        FillEvent(keyEvent, keyInfo);
+        IoQueue.Add(keyEvent);
       }
     }
 

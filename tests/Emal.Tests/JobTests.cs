@@ -104,14 +104,27 @@ namespace Emal.Tests
             var run = Runner.Emal(folder, null, "main.emal");
             Assert.Equal((0, Event.Pack(4, 0, 666) + " 0", ""), run);
             Assert.Single(Directory.GetFiles(Path.GetTempPath(), "emalspeak-*.wav").Except(files));
+
+            // an async speech whose voice program is missing is reported, and the script goes on
+            File.WriteAllText(Path.Combine(folder, "main.emal"), "write(4, 1, \"ciao\")\nwrite(0, 0, Text(read(4, 0)))\n");
+            File.Move("/opt/emal/bin/emalspeak", "/opt/emal/bin/emalspeak.moved");
+            try {
+                run = Runner.Emal(folder, null, "main.emal");
+            } finally {
+                File.Move("/opt/emal/bin/emalspeak.moved", "/opt/emal/bin/emalspeak");
+            }
+            Assert.Equal((0, "0"), (run.code, run.output));
+            Assert.StartsWith("error: ", run.error);
         }
 
         [Fact]
         public void KeyTypedInATerminalComesBackFromWaitAndIsEchoed()
         {
-            string folder = Runner.Folder(("main.emal", "k = start(1, 0)\nev = wait()\nwrite(0, 3, ev)\nwrite(0, 0, \"=\" + ev.KeyChar + Text(ev.KeyControl))\n"));
-            var run = Runner.InTerminal(folder, "q", "main.emal");
-            Assert.Contains("q=q0", run.output);
+            // the keys are typed while the script is busy, so both wait in the queue
+            string folder = Runner.Folder(("main.emal", "k = start(1, 0)\ni = 0\nwhile i < 6000000\n    i++\n"
+                + "first = wait()\nev = wait()\nwrite(0, 3, ev)\nwrite(0, 0, \"=\" + first.KeyChar + ev.KeyChar + Text(ev.KeyControl))\n"));
+            var run = Runner.InTerminal(folder, "pq", "main.emal");
+            Assert.Contains("q=pq0", run.output);
         }
 
         [Fact]
