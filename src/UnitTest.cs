@@ -360,27 +360,27 @@ namespace Emal {
 					
 					TextValue text_a_orig 				= new TextValue("original");				
 					// The implicit conversion is expected to share the original text: after the
-					// original changes, text_x_impl_int reads "changed". The explicit conversion
+					// original changes, text_x_impl reads "changed". The explicit conversion
 					// is expected to be an independent copy that still reads "original".
-					Value     text_x_impl_int 			= text_a_orig.ImplicitConvert(5);
-					Value     text_x_expl_int 			= text_a_orig.ExplicitConvert(5);
+					Value     text_x_impl 			= text_a_orig.ImplicitConvert(5);
+					Value     text_x_expl 			= text_a_orig.ExplicitConvert(5);
 					text_a_orig.AsText().innerString    = "changed";
 					
 					Bus.Screen.Port.Write(0,"[TEST] conOriTex....:" + ((text_a_orig.AsText().innerString == "changed")       ? "PASS" : "FAIL") + Environment.NewLine);
-					Bus.Screen.Port.Write(0,"[TEST] conImpTex....:" + ((text_x_impl_int.AsText().innerString == "changed")   ? "PASS" : "FAIL") + Environment.NewLine);
-					Bus.Screen.Port.Write(0,"[TEST] conExpTex....:" + ((text_x_expl_int.AsText().innerString == "original")  ? "PASS" : "FAIL") + Environment.NewLine);
+					Bus.Screen.Port.Write(0,"[TEST] conImpTex....:" + ((text_x_impl.AsText().innerString == "changed")   ? "PASS" : "FAIL") + Environment.NewLine);
+					Bus.Screen.Port.Write(0,"[TEST] conExpTex....:" + ((text_x_expl.AsText().innerString == "original")  ? "PASS" : "FAIL") + Environment.NewLine);
 					
 					BlobValue blob_a 				= new BlobValue(new byte[] { (byte)'@', (byte)'A' }); // binary value as BLOb
 					// Same rule for blobs: the implicit result sees the later byte change ("AA"),
 					// the explicit one keeps the old bytes ("@A"). ExplicitConvert(5) is used only
 					// to read the bytes back as text.
-					Value     blob_x_impl_dec    	= blob_a.ImplicitConvert(6);
-					Value     blob_x_expl_dec    	= blob_a.ExplicitConvert(6);
+					Value     blob_x_impl    	= blob_a.ImplicitConvert(6);
+					Value     blob_x_expl    	= blob_a.ExplicitConvert(6);
 					blob_a.AsByteArray ()[0]		= (byte)'A';
 					
 					Bus.Screen.Port.Write(0,"[TEST] conOriBlo....:" + ((blob_a.ExplicitConvert(5).AsText().innerString == "AA") ? "PASS" : "FAIL") + Environment.NewLine);
-					Bus.Screen.Port.Write(0,"[TEST] conImpBlo....:" + ((blob_x_impl_dec.ExplicitConvert(5).AsText().innerString == "AA") ? "PASS" : "FAIL") + Environment.NewLine);
-					Bus.Screen.Port.Write(0,"[TEST] conExpBlo....:" + ((blob_x_expl_dec.ExplicitConvert(5).AsText().innerString == "@A") ? "PASS" : "FAIL") + Environment.NewLine);
+					Bus.Screen.Port.Write(0,"[TEST] conImpBlo....:" + ((blob_x_impl.ExplicitConvert(5).AsText().innerString == "AA") ? "PASS" : "FAIL") + Environment.NewLine);
+					Bus.Screen.Port.Write(0,"[TEST] conExpBlo....:" + ((blob_x_expl.ExplicitConvert(5).AsText().innerString == "@A") ? "PASS" : "FAIL") + Environment.NewLine);
 					
 					IntegerValue int_a 	= new IntegerValue(12L);  //12      Types.Integer
 					DecimalValue dec_b	= new DecimalValue(12.3M); //12.3    Types.Decimal
@@ -673,8 +673,8 @@ namespace Emal {
 					// the plain C# loop.
 					for(Value i = new IntegerValue(0);i.Less(counter_t).AsBool();i=i.Increment()) {
 						for(Value j = new IntegerValue(0);j.Less(counter_t).AsBool();j=j.Increment()) {
-							Value sort_i = i.Plus(j);
-							sum_ot=sum_ot.Plus(sort_i);
+							Value num = i.Plus(j);
+							sum_ot=sum_ot.Plus(num);
 						}
 					}
 
@@ -694,8 +694,8 @@ namespace Emal {
 
 					for(TaggedValue7 i = TaggedValue7.From(0);i.Less(counter_t7).AsBool();i=i.Increment()) {
 						for(TaggedValue7 j = TaggedValue7.From(0);j.Less(counter_t7).AsBool();j=j.Increment()) {
-							TaggedValue7 sort_i = i.Plus(j);
-							sum_tt=sum_tt.Plus(sort_i);
+							TaggedValue7 num = i.Plus(j);
+							sum_tt=sum_tt.Plus(num);
 						}
 					}
 
@@ -716,8 +716,8 @@ namespace Emal {
 
 					for(TaggedValue10 i = new TaggedValue10(3,0L);TaggedValue10.Less(i, counter_t10);i=TaggedValue10.Increment(i)) {
 						for(TaggedValue10 j = new TaggedValue10(3,0L);TaggedValue10.Less(j, counter_t10);j = TaggedValue10.Increment(j)) {
-							TaggedValue10 sort_i = TaggedValue10.Plus(i, j);
-							sum_st = TaggedValue10.Plus(sum_st, sort_i);
+							TaggedValue10 num = TaggedValue10.Plus(i, j);
+							sum_st = TaggedValue10.Plus(sum_st, num);
 						}
 					}
 
