@@ -1,4 +1,5 @@
 using System;
+using libEmal;
 
 namespace Emal
 {
@@ -26,11 +27,9 @@ namespace Emal
 		public static bool Less (TaggedValue10 left, TaggedValue10 right)
 		{
 			switch (left.typeId) {
-				// Integer
-				case 3:
+				case Registry.integerType:
 					switch (right.typeId) {
-						// Integer
-						case 3:
+						case Registry.integerType:
 							// Only integer against integer is supported; any other pair of tags
 							// throws.
 							return (long)left.value < (long)right.value;
@@ -45,15 +44,13 @@ namespace Emal
 		public static TaggedValue10 Plus (TaggedValue10 left, TaggedValue10 right)
 		{
 			switch (left.typeId) {
-				// Integer
-				case 3:
+				case Registry.integerType:
 					switch (right.typeId) {
-						// Integer
-						case 3:
+						case Registry.integerType:
 							// checked makes long overflow throw OverflowException instead of
 							// wrapping around.
 							return new TaggedValue10 (
-								3,
+								Registry.integerType,
 								checked ((long)left.value + (long)right.value)
 							);
 						default:
@@ -67,10 +64,9 @@ namespace Emal
 		public static TaggedValue10 Increment (TaggedValue10 left)
 		{
 			switch (left.typeId) {
-				// Integer
-				case 3:
+				case Registry.integerType:
 					return new TaggedValue10 (
-						3,
+						Registry.integerType,
 						checked ((long)left.value + 1)
 					);
 				default:

@@ -69,8 +69,7 @@ namespace Emal
 		public override TaggedValue6 Plus (TaggedValue6 that)
 		{
 			switch (that.TypeId) {
-				// Integer
-				case 3:
+				case Registry.integerType:
 					return new IntegerTaggedValue6 (checked(this.LongContent + that.LongContent));
 			}
 			// A right operand that is not an integer returns null rather than throwing, so callers
@@ -81,8 +80,7 @@ namespace Emal
 		public override TaggedValue6 Less (TaggedValue6 that)
 		{
 			switch (that.TypeId) {
-				// Integer
-				case 3:
+				case Registry.integerType:
 					return new LogicalTaggedValue6 (LongContent < that.LongContent);
 			}
 			return null;

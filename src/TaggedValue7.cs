@@ -51,12 +51,10 @@ namespace Emal
 		public TaggedValue7 Plus (TaggedValue7 that)
 		{
 			switch (this.TypeId){
-				// Integer
-				case 3:
+				case Registry.integerType:
 					switch (that.TypeId) {
-						// Integer
-						case 3:
-							return new TaggedValue7 (3, checked(this.LongContent + that.LongContent));
+						case Registry.integerType:
+							return new TaggedValue7 (Registry.integerType, checked(this.LongContent + that.LongContent));
 						default:
 							throw new Exception ("error");
 					}
@@ -68,13 +66,11 @@ namespace Emal
 		public TaggedValue7 Less (TaggedValue7 that)
 		{
 			switch (this.TypeId){
-				// Integer
-				case 3:
+				case Registry.integerType:
 					switch (that.TypeId) {
-						// Integer
-						case 3:
-							// The result is tagged 2 and carries the outcome in BoolContent.
-							return new TaggedValue7 (2, LongContent < that.LongContent);
+						case Registry.integerType:
+							// The result is tagged logical and carries the outcome in BoolContent.
+							return new TaggedValue7 (Registry.logicalType, LongContent < that.LongContent);
 						default:
 							throw new Exception ("error");
 					}
@@ -86,9 +82,8 @@ namespace Emal
 		public TaggedValue7 Increment ()
 		{
 			switch (this.TypeId){
-				// Integer
-				case 3:
-					return new TaggedValue7(3, checked(this.LongContent + 1));
+				case Registry.integerType:
+					return new TaggedValue7(Registry.integerType, checked(this.LongContent + 1));
 				default:
 					throw new Exception ("error");
 			}

@@ -362,8 +362,8 @@ namespace Emal {
 					// The implicit conversion is expected to share the original text: after the
 					// original changes, text_x_impl reads "changed". The explicit conversion
 					// is expected to be an independent copy that still reads "original".
-					Value     text_x_impl 			= text_a_orig.ImplicitConvert(5);
-					Value     text_x_expl 			= text_a_orig.ExplicitConvert(5);
+					Value     text_x_impl 			= text_a_orig.ImplicitConvert(Registry.textType);
+					Value     text_x_expl 			= text_a_orig.ExplicitConvert(Registry.textType);
 					text_a_orig.AsText().innerString    = "changed";
 					
 					Bus.Screen.Port.Write(0,"[TEST] conOriTex....:" + ((text_a_orig.AsText().innerString == "changed")       ? "PASS" : "FAIL") + Environment.NewLine);
@@ -372,15 +372,15 @@ namespace Emal {
 					
 					BlobValue blob_a 				= new BlobValue(new byte[] { (byte)'@', (byte)'A' }); // binary value as BLOb
 					// Same rule for blobs: the implicit result sees the later byte change ("AA"),
-					// the explicit one keeps the old bytes ("@A"). ExplicitConvert(5) is used only
-					// to read the bytes back as text.
-					Value     blob_x_impl    	= blob_a.ImplicitConvert(6);
-					Value     blob_x_expl    	= blob_a.ExplicitConvert(6);
+					// the explicit one keeps the old bytes ("@A"). The explicit conversion to text is
+					// used only to read the bytes back.
+					Value     blob_x_impl    	= blob_a.ImplicitConvert(Registry.blobType);
+					Value     blob_x_expl    	= blob_a.ExplicitConvert(Registry.blobType);
 					blob_a.AsByteArray ()[0]		= (byte)'A';
 					
-					Bus.Screen.Port.Write(0,"[TEST] conOriBlo....:" + ((blob_a.ExplicitConvert(5).AsText().innerString == "AA") ? "PASS" : "FAIL") + Environment.NewLine);
-					Bus.Screen.Port.Write(0,"[TEST] conImpBlo....:" + ((blob_x_impl.ExplicitConvert(5).AsText().innerString == "AA") ? "PASS" : "FAIL") + Environment.NewLine);
-					Bus.Screen.Port.Write(0,"[TEST] conExpBlo....:" + ((blob_x_expl.ExplicitConvert(5).AsText().innerString == "@A") ? "PASS" : "FAIL") + Environment.NewLine);
+					Bus.Screen.Port.Write(0,"[TEST] conOriBlo....:" + ((blob_a.ExplicitConvert(Registry.textType).AsText().innerString == "AA") ? "PASS" : "FAIL") + Environment.NewLine);
+					Bus.Screen.Port.Write(0,"[TEST] conImpBlo....:" + ((blob_x_impl.ExplicitConvert(Registry.textType).AsText().innerString == "AA") ? "PASS" : "FAIL") + Environment.NewLine);
+					Bus.Screen.Port.Write(0,"[TEST] conExpBlo....:" + ((blob_x_expl.ExplicitConvert(Registry.textType).AsText().innerString == "@A") ? "PASS" : "FAIL") + Environment.NewLine);
 					
 					IntegerValue int_a 	= new IntegerValue(12L);  //12      Types.Integer
 					DecimalValue dec_b	= new DecimalValue(12.3M); //12.3    Types.Decimal
@@ -709,13 +709,13 @@ namespace Emal {
 					long start_st = Bus.ToUnixTimeMilliseconds();
 					
 					// Fourth run with TaggedValue10 through static helpers; the first constructor
-					// argument is 3 in every instance here and must stay equal across operands.
-					// The result is read from the raw value field cast to long.
-					TaggedValue10 sum_st = new TaggedValue10(3,0L);
-					TaggedValue10 counter_t10 = new TaggedValue10(3,(long)count);
+					// argument is the integer type in every instance here and must stay equal across
+					// operands. The result is read from the raw value field cast to long.
+					TaggedValue10 sum_st = new TaggedValue10(Registry.integerType,0L);
+					TaggedValue10 counter_t10 = new TaggedValue10(Registry.integerType,(long)count);
 
-					for(TaggedValue10 i = new TaggedValue10(3,0L);TaggedValue10.Less(i, counter_t10);i=TaggedValue10.Increment(i)) {
-						for(TaggedValue10 j = new TaggedValue10(3,0L);TaggedValue10.Less(j, counter_t10);j = TaggedValue10.Increment(j)) {
+					for(TaggedValue10 i = new TaggedValue10(Registry.integerType,0L);TaggedValue10.Less(i, counter_t10);i=TaggedValue10.Increment(i)) {
+						for(TaggedValue10 j = new TaggedValue10(Registry.integerType,0L);TaggedValue10.Less(j, counter_t10);j = TaggedValue10.Increment(j)) {
 							TaggedValue10 num = TaggedValue10.Plus(i, j);
 							sum_st = TaggedValue10.Plus(sum_st, num);
 						}
