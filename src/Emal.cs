@@ -189,7 +189,7 @@ namespace Emal
                 var interpreter = new Interpreter(bufferMode);
                 // The object is created only so that it registers itself with the registry before
                 // Boot.
-                var libExample = new LibExample(interpreter.registry);
+                new LibExample(interpreter.registry);
 
                 // boot is called once, library class registration must precede the call to boot
                 interpreter.Boot();

@@ -737,7 +737,7 @@ namespace Emal {
 					dictionary.Add("test1","prova1",new TextValue("@ This is the Example 1 @"));
 					// The sub key may be null; this entry can then be reached only through its
 					// primary key.
-					dictionary.Add("test2",(String)null,new TextValue("@ This is the Example 2 @"));
+					dictionary.Add("test2",null,new TextValue("@ This is the Example 2 @"));
 					dictionary.Add("test3","prova3",new TextValue("@ This is the Example 3 @"));
 					dictionary.Add("test4","prova4",new TextValue("@ This is the Example 4 @"));
 					

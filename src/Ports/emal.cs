@@ -418,7 +418,7 @@ namespace Emal.Ports {
           }
         case 17: {
             // Any value other than 1 hides the cursor.
-            Console.CursorVisible = (value == 1) ? true : false;
+            Console.CursorVisible = value == 1;
             break;
           }
         case 11: {
