@@ -9,9 +9,9 @@ using Xunit;
 namespace Emal.Tests
 {
     /// <summary>
-    /// One test a job, run from the command line as a user runs it.
+    /// Each use of the program, run from the command line as a user runs it.
     /// </summary>
-    public class JobTests
+    public class CommandLineTests
     {
         [Fact]
         public void HelpPrintsTheOptionsAndExits64()
